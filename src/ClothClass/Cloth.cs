@@ -201,6 +201,11 @@ namespace ClothClass
 		/// </summary>
 		private void CalcNormals()
 		{
+			// The sums start from zero each frame; the last frame's normals would otherwise cancel
+			// a corner's single triangle normal and leave 0/0.
+			for(int i=0;i<NumOfNodes;i++)
+				for(int j=0;j<NumOfNodes;j++)
+					cloth[i,j].normal = new Vector3();
 			for(int i = 0;i<NumOfNodes-1;i++)
 			{
 				for(int j=0;j<NumOfNodes-1;j++)

@@ -327,9 +327,9 @@ namespace MyDirectXAppDevice
         }
 
         /// <summary>
-        /// Each paint draws one frame and then invalidates the form, so with Opaque and
-        /// AllPaintingInWmPaint set, rendering runs continuously without the background being
-        /// erased in between.
+        /// Each paint draws one frame, and Main invalidates the form again after each pass of the
+        /// message loop, so with Opaque and AllPaintingInWmPaint set, rendering runs continuously
+        /// without the background being erased in between.
         /// </summary>
         protected override void OnPaint( System.Windows.Forms.PaintEventArgs e )
         {
@@ -416,8 +416,6 @@ namespace MyDirectXAppDevice
             fontFPS.DrawText(null, framemsg, offset, Color.Yellow);
             this.Text = framemsg;
             device.Present();
-            // Tell the Form to refresh itself regularly
-            this.Invalidate();
         }
 
         [STAThread]
@@ -435,8 +433,10 @@ namespace MyDirectXAppDevice
                 while (frm.Created)
                 {
                     // DoEvents pumps messages, which lets the Paint/Invalidate cycle render frames
-                    // until the form is closed.
+                    // until the form is closed. Invalidating here rather than in OnPaint lets the
+                    // menus and dialogs paint between frames.
                     System.Windows.Forms.Application.DoEvents();
+                    frm.Invalidate();
                 }
 
                 frm.Dispose();

@@ -26,8 +26,8 @@ namespace Smoke3DClass
     }
 
     /// <summary>
-    /// Grid smoke solver on an N*N*N lattice. Every solver step touches only interior cells 1..N-2,
-    /// so the outer layer of cells stays at its starting values.
+    /// Grid smoke solver on an N*N*N lattice. Every solver step computes the interior cells 1..N-2,
+    /// and set_bnd makes the outer layer of cells follow them.
     /// </summary>
     public class Smoke3DClass
     {
@@ -248,7 +248,7 @@ namespace Smoke3DClass
 
 
             // With a=1 and 20 sweeps, the pressure is found only approximately.
-            LinearSolver(0, 1.0f, ref u_prev, v_prev, 4f);
+            LinearSolver(0, 1.0f, ref u_prev, v_prev, 6f);
             for (int l = 1; l < NumOfNodes - 1; l++)
                 for (int m = 1; m < NumOfNodes - 1; m++)
                     for (int n = 1; n < NumOfNodes - 1; n++)
@@ -279,25 +279,22 @@ namespace Smoke3DClass
                     {
                         x = k - dtx * u[k, l, m];
                         y = l - dtx * v[k, l, m];
-                        // Clamps the back-traced point. The upper bound N+0.5 lies past the last
-                        // valid index.
+                        // Clamps the back-traced point so that the +1 cells stay inside the grid.
                         if (x < 0.5f)
                             x = 0.5f;
-                        if (x > NumOfNodes + 0.5f)
-                            x = NumOfNodes + 0.5f;
+                        if (x > NumOfNodes - 1.5f)
+                            x = NumOfNodes - 1.5f;
                         i = (int)x;
                         if (y < 0.5f)
                             y = 0.5f;
-                        if (y > NumOfNodes + 0.5f)
-                            y = NumOfNodes + 0.5f;
+                        if (y > NumOfNodes - 1.5f)
+                            y = NumOfNodes - 1.5f;
                         j = (int)y;
                         s1 = x - i;
                         s0 = 1 - s1;
                         t1 = y - j;
                         t0 = 1 - t1;
-                        // Every sample reads previous[k,l,m], so the weights add up to 1 and the
-                        // old value is copied through unchanged.
-                        current[k, l, m] = s0 * (t0 * previous[k, l, m] + t1 * previous[k, l, m]) + s1 * (t0 * previous[k, l, m] + t1 * previous[k, l, m]);
+                        current[k, l, m] = s0 * (t0 * previous[i, j, m] + t1 * previous[i, j + 1, m]) + s1 * (t0 * previous[i + 1, j, m] + t1 * previous[i + 1, j + 1, m]);
 
                     }
 
@@ -314,17 +311,17 @@ namespace Smoke3DClass
             // A fixed 20 Gauss-Seidel sweeps. Cells are updated in place, so later cells already
             // use this sweep's values.
             for (int l = 0; l < 20; l++)
+            {
                 for (int k = 1; k < NumOfNodes - 1; k++)
                 {
                     for (int i = 1; i < NumOfNodes - 1; i++)
                         for (int j = 1; j < NumOfNodes - 1; j++)
                         {
-                            // Six neighbours are summed but the divisor is 1+4a, so this is not a
-                            // normalized average when a > 0.
-                            current[k, i, j] = (previous[k, i, j] + a * (current[k, i, j + 1] + current[k, i, j - 1] + current[k - 1, i, j] + current[k + 1, i, j] + current[k, i - 1, j] + current[k, i + 1, j])) / (1f + 4f * a);
-                            set_bnd(b, current);
+                            current[k, i, j] = (previous[k, i, j] + a * (current[k, i, j + 1] + current[k, i, j - 1] + current[k - 1, i, j] + current[k + 1, i, j] + current[k, i - 1, j] + current[k, i + 1, j])) / c;
                         }
                 }
+                set_bnd(b, current);
+            }
 
         }
 
@@ -333,8 +330,8 @@ namespace Smoke3DClass
             // For example, 0.01 * 16 * 16 / 60 gives about 0.043 for N=16.
             float a = damping * NumOfNodes * NumOfNodes * timestep;
 
-            //gauss-seidal smoothing with free boundaries
-            LinearSolver(b, a, ref current, prev, 1f + 4f * a);
+            //gauss-seidal smoothing
+            LinearSolver(b, a, ref current, prev, 1f + 6f * a);
         }
 
         private void CalcColor()
@@ -363,9 +360,23 @@ namespace Smoke3DClass
                     }
         }
 
+        /// <summary>
+        /// Each face cell copies its inner neighbour; b = 1 negates u on the faces across the first
+        /// index and b = 2 negates v on the faces across the second, so no flow leaves the box.
+        /// </summary>
         private void set_bnd(int b, float[, ,] x)
         {
-
+            int last = NumOfNodes - 1;
+            for (int i = 1; i < last; i++)
+                for (int j = 1; j < last; j++)
+                {
+                    x[0, i, j] = b == 1 ? -x[1, i, j] : x[1, i, j];
+                    x[last, i, j] = b == 1 ? -x[last - 1, i, j] : x[last - 1, i, j];
+                    x[i, 0, j] = b == 2 ? -x[i, 1, j] : x[i, 1, j];
+                    x[i, last, j] = b == 2 ? -x[i, last - 1, j] : x[i, last - 1, j];
+                    x[i, j, 0] = x[i, j, 1];
+                    x[i, j, last] = x[i, j, last - 1];
+                }
         }
 
         /// <summary>
