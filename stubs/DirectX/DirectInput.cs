@@ -58,6 +58,9 @@ namespace Microsoft.DirectX.DirectInput
         };
 
         private readonly Guid deviceGuid;
+        private readonly List<Key> heldKeys = new List<Key>();
+        // The keys held now, and those pressed since the last read, so that a tap between two
+        // frames still counts once.
         private readonly List<Key> pressedKeys = new List<Key>();
         private Point? lastMousePosition;
         private int movedX, movedY;
@@ -91,7 +94,9 @@ namespace Microsoft.DirectX.DirectInput
 
         public Key[] GetPressedKeys()
         {
-            return pressedKeys.ToArray();
+            Key[] keys = pressedKeys.ToArray();
+            pressedKeys.RemoveAll(key => !heldKeys.Contains(key));
+            return keys;
         }
 
         public MouseState CurrentMouseState
@@ -108,15 +113,19 @@ namespace Microsoft.DirectX.DirectInput
         private void OnKeyDown(object sender, KeyEventArgs e)
         {
             Key key;
-            if (keyOfKeys.TryGetValue(e.KeyCode, out key) && !pressedKeys.Contains(key))
-                pressedKeys.Add(key);
+            if (keyOfKeys.TryGetValue(e.KeyCode, out key) && !heldKeys.Contains(key))
+            {
+                heldKeys.Add(key);
+                if (!pressedKeys.Contains(key))
+                    pressedKeys.Add(key);
+            }
         }
 
         private void OnKeyUp(object sender, KeyEventArgs e)
         {
             Key key;
             if (keyOfKeys.TryGetValue(e.KeyCode, out key))
-                pressedKeys.Remove(key);
+                heldKeys.Remove(key);
         }
 
         private void OnMouseMove(object sender, MouseEventArgs e)
