@@ -54,6 +54,20 @@ namespace MyDirectXAppDevice.Tests
             }
         }
 
+        [Fact]
+        public void MainExitAndTheEscapeKeyCloseTheProgram()
+        {
+            MainForm frm = StartedForm();
+            ((ToolStripMenuItem)frm.MainMenuStrip.Items[0]).DropDownItems[0].PerformClick();
+            Application.DoEvents();
+            Assert.False(frm.Created);
+
+            frm = StartedForm();
+            Input.InputKey(new Camera(0, 0, 10), Key.Escape);
+            Application.DoEvents();
+            Assert.False(frm.Created);
+        }
+
         private static void CalcLightsAt(MainForm frm, float angle)
         {
             typeof(MainForm).GetField("angle", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(frm, angle);

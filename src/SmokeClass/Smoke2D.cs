@@ -1,5 +1,4 @@
 using System;
-using Microsoft.DirectX;
 using Microsoft.DirectX.Direct3D;
 using CustomVertex = Microsoft.DirectX.Direct3D.CustomVertex;
 using System.Drawing;	// for Color

@@ -15,7 +15,7 @@ namespace Microsoft.DirectX.DirectInput
     }
 
     [Flags]
-    public enum CooperativeLevelFlags { Exclusive = 1, NonExclusive = 2, Foreground = 4, Background = 8 }
+    public enum CooperativeLevelFlags { NonExclusive = 2, Background = 8 }
 
     /// <summary>
     /// Keyboard scan codes, only those of the keys that the program reads.
