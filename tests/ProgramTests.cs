@@ -87,6 +87,7 @@ namespace MyDirectXAppDevice.Tests
 
                 CalcLightsAt(frm, 15.0f);
                 Assert.Equal(LightType.Spot, light.Type);
+                Assert.True(light.InnerConeAngle <= light.OuterConeAngle);
                 Vector3 target = new Vector3(light.Position.X + light.Direction.X, light.Position.Y + light.Direction.Y, light.Position.Z + light.Direction.Z);
                 Assert.Equal(Matrix.Invert(Matrix.LookAtLH(light.Position, target, new Vector3(0, 1, 0))), frm.device.Transform.World);
                 Assert.NotEqual(pointColor, light.Diffuse);

@@ -9,7 +9,7 @@ using RopeClass;
 using SmokeClass;
 using Xunit;
 
-// The forms share one display, and Cloth and Smoke3DClass keep their size in a static field.
+// The forms share one display, and Cloth keeps its size in a static field.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace MyDirectXAppDevice.Tests

@@ -201,6 +201,7 @@ namespace MyDirectXAppDevice
             // Create a Font
             System.Drawing.Font f = new System.Drawing.Font(FontFamily.GenericSerif, 32);
             fontFPS = new Microsoft.DirectX.Direct3D.Font(device, f);
+            f.Dispose();
 
             //get our view coordinates from our camera class
             myCam.SetView(device);
@@ -241,6 +242,7 @@ namespace MyDirectXAppDevice
         {
             Bitmap loadBM = new Bitmap(FileName);
             tex = new Texture(device, loadBM, Usage.None, Pool.Managed);
+            loadBM.Dispose();
         }
 
         // Calculate Lights
@@ -284,8 +286,8 @@ namespace MyDirectXAppDevice
                 case LightType.Spot:
                     device.Lights[0].Position = new Vector3(lx * 2 + 2, ly * 3, lz * 1 + 3);
                     device.Lights[0].Direction = new Vector3(lx, ly, lz - 10.0f);
-                    device.Lights[0].OuterConeAngle = 0.785f;
-                    device.Lights[0].InnerConeAngle = 1.57f;
+                    device.Lights[0].OuterConeAngle = 1.57f;
+                    device.Lights[0].InnerConeAngle = 0.785f;
                     device.Lights[0].Falloff = 1.0f;
                     device.Lights[0].Attenuation0 = 0.1f;
                     device.Lights[0].Attenuation1 = 0.1f;
@@ -368,8 +370,8 @@ namespace MyDirectXAppDevice
             //Set a pointsize to see our verteces better
             device.RenderState.PointSize = 5;
 
-            // All draw calls must sit between BeginScene and EndScene; text and Present come after
-            // EndScene.
+            // All draw calls, the FPS text among them, must sit between BeginScene and EndScene;
+            // Present comes after EndScene.
             device.BeginScene();
 
             //Color.FromArgb(66, 66, 66) will be the ambient color of our scene
@@ -398,7 +400,6 @@ namespace MyDirectXAppDevice
 
             //Draw everything
             smoke1.DrawSmoke(null);
-            device.EndScene();
 
             //location basis for FPS count
             System.Drawing.Point offset = new System.Drawing.Point(30, 0);
@@ -414,6 +415,7 @@ namespace MyDirectXAppDevice
             }
             // Display the frame rate.
             fontFPS.DrawText(null, framemsg, offset, Color.Yellow);
+            device.EndScene();
             this.Text = framemsg;
             device.Present();
         }
@@ -494,6 +496,7 @@ namespace MyDirectXAppDevice
             // This is modal, so the smoke and the render loop are not changed from a modeless
             // window while they are in use.
             settingsForm.ShowDialog();
+            settingsForm.Dispose();
         }
 
         private void MainForm_GotFocus(object sender, EventArgs e)

@@ -41,7 +41,7 @@ namespace Smoke3DClass
         private Vector3 gravity = new Vector3(0, 9.8f, 0f); //gravity
 
         public Spring_Node[,,] smoke;
-        public static int NumOfNodes;
+        public int NumOfNodes;
         public IndexBuffer ib;
         public VertexBuffer vb;
         private readonly int[] indices; // cached indices for index buffer
@@ -99,7 +99,7 @@ namespace Smoke3DClass
                     }
 
             // Sized for one N*N slice, because DrawSmoke refills the buffer once per slice.
-            vb = new VertexBuffer(typeof(CustomVertex.PositionNormalColored), NumOfNodes * NumOfNodes, device, Usage.Dynamic | Usage.WriteOnly, CustomVertex.PositionNormalTextured.Format, Pool.Default);
+            vb = new VertexBuffer(typeof(CustomVertex.PositionNormalColored), NumOfNodes * NumOfNodes, device, Usage.Dynamic | Usage.WriteOnly, CustomVertex.PositionNormalColored.Format, Pool.Default);
 
             ib = new IndexBuffer(typeof(int), indices.Length, device, Usage.WriteOnly, Pool.Default);
             ib.Created += new System.EventHandler(this.OnIndexBufferCreate);
