@@ -70,13 +70,13 @@ namespace InputClass
         {
 
             if ((k == Key.UpArrow) || (k == Key.W))
-                myCam.Move(0, 0, -0.2f);
+                myCam.Move(0, 0, -WalkSpeed);
             if ((k == Key.DownArrow) || (k == Key.S))
                 myCam.Move(0, 0, WalkSpeed);
             if (k == Key.A)
                 myCam.Move(WalkSpeed, 0, 0);
             if (k == Key.D)
-                myCam.Move(-0.2f, 0, 0);
+                myCam.Move(-WalkSpeed, 0, 0);
 
             if (k == Key.LeftArrow)
                 myCam.Turn(RotSpeed);
