@@ -33,7 +33,7 @@ namespace MyDirectXAppDevice
         //Our Camera holder
         private Camera myCam = new Camera(0,0,0);
         //Our Input holder
-        private Input incla;
+        private Input input;
 
         //Our globaly used texure maps
         public Microsoft.DirectX.Direct3D.Texture[] Tex = new Microsoft.DirectX.Direct3D.Texture[3];
@@ -217,7 +217,7 @@ namespace MyDirectXAppDevice
                 (float)this.Width / this.Height, 1.0f, 100.0f);
             // Input is created only after the device exists, and OnPaint calls it every frame, so
             // painting before this point would fail on a null reference.
-            incla = new Input(this);
+            input = new Input(this);
 
 
             Material mtrl = new Material();
@@ -343,7 +343,7 @@ namespace MyDirectXAppDevice
             {
                 // Input is read only while the form has focus and the menu is not open, so menu
                 // navigation does not move the camera.
-                incla.HandleInput(myCam, IsMouseCameraControlIsOn);
+                input.HandleInput(myCam, IsMouseCameraControlIsOn);
             }
 
 
