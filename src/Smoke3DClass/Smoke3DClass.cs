@@ -89,9 +89,9 @@ namespace Smoke3DClass
                     for (int L = 0; L < NumOfNodes; L++)
                     {
                         // Grid spacing is 0.25 world units. Array index i drives Y and j drives X.
-                        smoke[i, j, L].pos.X = (float)j / 4f;
-                        smoke[i, j, L].pos.Y = (float)i / 4f;
-                        smoke[i, j, L].pos.Z = (float)L / 4f;
+                        smoke[i, j, L].pos.X = j / 4f;
+                        smoke[i, j, L].pos.Y = i / 4f;
+                        smoke[i, j, L].pos.Z = L / 4f;
                         v[i, j, L] = j;
                         u[i, j, L] = i;
                         density[i, j, L] = 0f;
@@ -124,7 +124,9 @@ namespace Smoke3DClass
         /// </summary>
         private bool neigh(int i, int j, int l, int m)
         {
-            if ((((((((((i == (l - 1)) && (j == (m - 1))) || ((i == (l - 1)) && (j == m))) || ((i == (l - 1)) && (j == (m + 1)))) || ((i == (l + 1)) && (j == (m - 1)))) || ((i == (l + 1)) && (j == m))) || ((i == (l + 1)) && (j == (m + 1)))) || ((i == l) && (j == (m - 1)))) || ((i == l) && (j == (m + 1)))))
+            if ((i == l - 1 && j == m - 1) || (i == l - 1 && j == m) || (i == l - 1 && j == m + 1) ||
+                (i == l + 1 && j == m - 1) || (i == l + 1 && j == m) || (i == l + 1 && j == m + 1) ||
+                (i == l && j == m - 1) || (i == l && j == m + 1))
                 return true;
             return false;
         }
@@ -175,7 +177,7 @@ namespace Smoke3DClass
                 for (int k = 0; k < NumOfNodes; k++)
                 {
                     verts[i].Position = smoke[j, k, l].pos;
-                    verts[i].Color = (smoke[j, k, l].color).ToArgb(); ;
+                    verts[i].Color = smoke[j, k, l].color.ToArgb();
                     verts[i].Normal = smoke[j, k, l].normal;
                     i++;
                 }
@@ -254,13 +256,11 @@ namespace Smoke3DClass
                     for (int n = 1; n < NumOfNodes - 1; n++)
                     {
 
-                       ref float i = ref u[l, m, n];
                         // Subtracts the pressure gradient. It is scaled by N to match the 1/N used
                         // when forming the divergence.
-                        i -= 0.5f * NumOfNodes * (u_prev[l + 1, m, n] - u_prev[l - 1, m, n]);
+                        u[l, m, n] -= 0.5f * NumOfNodes * (u_prev[l + 1, m, n] - u_prev[l - 1, m, n]);
 
-                        ref float j = ref v[l, m, n];
-                        j -= 0.5f * NumOfNodes * (u_prev[l, m + 1, n] - u_prev[l, m - 1, n]);
+                        v[l, m, n] -= 0.5f * NumOfNodes * (u_prev[l, m + 1, n] - u_prev[l, m - 1, n]);
 
                     }
         }

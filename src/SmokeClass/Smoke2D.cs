@@ -49,8 +49,8 @@ namespace SmokeClass
                 {
                     smoke[i, j] = new Smoke_Node();
                     // Grid spacing is 0.25 world units. Array index i drives Y and j drives X.
-                    smoke[i, j].pos.X = (float)j / 4f;
-                    smoke[i, j].pos.Y = (float)i / 4f;
+                    smoke[i, j].pos.X = j / 4f;
+                    smoke[i, j].pos.Y = i / 4f;
                     v[i, j] = j;
                     u[i, j] = i;
                 }
