@@ -56,7 +56,7 @@ namespace Smoke3DClass
         private float[, ,] w;
         private float[, ,] w_prev;
 
-        public float timestep = 0.0166666675f;   //for the velocity,...
+        public float timestep = 1.0f / 60.0f;   //for the velocity,...
 
         //constructor: allocation of the smoke fields
 
@@ -202,7 +202,7 @@ namespace Smoke3DClass
             // Each swap makes the latest result the source of the next step. The second swap makes
             // Advection read the diffused density.
             SwapArrays(ref density_prev, ref density);
-            Diffuse(0, ref density, density_prev, 0.01f);
+            Diffuse(0, ref density, density_prev, diff);
             SwapArrays(ref density_prev, ref density);
             Advection(0, ref density, density_prev, u, v);
         }
@@ -219,9 +219,9 @@ namespace Smoke3DClass
             // This order is required. Diffuse, then project, then swap, then advect from the
             // projected fields, then project again.
             SwapArrays(ref u, ref u_prev);
-            Diffuse(1, ref u, u_prev, 0.01f);
+            Diffuse(1, ref u, u_prev, visc);
             SwapArrays(ref v, ref v_prev);
-            Diffuse(2, ref v, v_prev, 0.01f);
+            Diffuse(2, ref v, v_prev, visc);
             project(ref u, ref v, ref u_prev, ref v_prev);
             SwapArrays(ref u, ref u_prev);
             SwapArrays(ref v, ref v_prev);
@@ -325,10 +325,10 @@ namespace Smoke3DClass
 
         }
 
-        private void Diffuse(int b, ref float[, ,] current, float[, ,] prev, float damping)
+        private void Diffuse(int b, ref float[, ,] current, float[, ,] prev, float rate)
         {
             // For example, 0.01 * 16 * 16 / 60 gives about 0.043 for N=16.
-            float a = damping * NumOfNodes * NumOfNodes * timestep;
+            float a = rate * NumOfNodes * NumOfNodes * timestep;
 
             //gauss-seidal smoothing
             LinearSolver(b, a, ref current, prev, 1f + 6f * a);

@@ -25,7 +25,7 @@ namespace SmokeClass
         private float[,] u;
         private float[,] u_prev;
 
-        public float timestep = 0.0166666675f;   //for the velocity,...
+        public float timestep = 1.0f / 60.0f;   //for the velocity,...
 
         //constructor: allocation of the smoke fields
 
